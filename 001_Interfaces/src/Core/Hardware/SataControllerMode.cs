@@ -1,0 +1,8 @@
+namespace Interfaces.Core.Hardware
+{
+    public enum SataControllerMode
+    {
+        Ahci,
+        Raid
+    }
+}

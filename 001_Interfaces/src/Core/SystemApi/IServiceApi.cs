@@ -1,0 +1,10 @@
+namespace Interfaces.Core.SystemApi
+{
+    public interface IServiceApi
+    {
+        /// <summary>
+        /// Exposes only whether the service runs, not its full state or name.
+        /// </summary>
+        bool IsPinningServiceRunning();
+    }
+}

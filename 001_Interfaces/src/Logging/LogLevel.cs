@@ -1,0 +1,12 @@
+namespace Interfaces.Logging
+{
+    public enum LogLevel
+    {
+        /// <summary>
+        /// Ordered by rising severity.
+        /// </summary>
+        INFO,
+        WARNING,
+        ERROR
+    }
+}

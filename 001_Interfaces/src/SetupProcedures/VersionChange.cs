@@ -1,0 +1,16 @@
+namespace Interfaces.SetupProcedures
+{
+    public enum VersionChange
+    {
+        /// <summary>
+        /// Unknown means detection did not run or failed.
+        /// </summary>
+        Unknown,
+        Upgrade,
+        Downgrade,
+        /// <summary>
+        /// Clean means no earlier version was found.
+        /// </summary>
+        Clean
+    }
+}

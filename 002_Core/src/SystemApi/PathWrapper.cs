@@ -1,0 +1,52 @@
+using Interfaces.Core.SystemApi;
+using System.IO;
+
+
+namespace Core.SystemApi
+{
+    /// <summary>
+    /// Thin pass-through to System.IO.Path so path handling can be replaced in tests. Exceptions
+    /// and null behavior are those of Path.
+    /// </summary>
+    public class PathWrapper : IPath
+    {
+        public string Combine(params string[] paths)
+        {
+            return Path.Combine(paths);
+        }
+
+        public string GetDirectoryName(string path)
+        {
+            return Path.GetDirectoryName(path);
+        }
+
+        public string GetTempPath()
+        {
+            return Path.GetTempPath();
+        }
+
+        public string GetPathRoot(string path)
+        {
+            return Path.GetPathRoot(path);
+        }
+        public string GetRandomFileName()
+        {
+            return Path.GetRandomFileName();
+        }
+
+        public string GetFullPath(string path)
+        {
+            return Path.GetFullPath(path);
+        }
+
+        public string GetFileName(string path)
+        {
+            return Path.GetFileName(path);
+        }
+
+        public string GetFileNameWithoutExtension(string path)
+        {
+            return Path.GetFileNameWithoutExtension(path);
+        }
+    }
+}

@@ -1,0 +1,23 @@
+using System;
+using System.Runtime.Serialization;
+using Interfaces.Core;
+
+namespace Core.SystemApi
+{
+    /// <summary>
+    /// Serializable with the protected constructor so that the exception can cross AppDomain or
+    /// serialization boundaries like its base class.
+    /// </summary>
+    [Serializable]
+    public class SystemApiException : SetupException
+    {
+        public SystemApiException(InternalErrorCode internalErrorCode, string message) : base(internalErrorCode, message)
+        {}
+
+        public SystemApiException(InternalErrorCode internalErrorCode, string message, Exception innerException) : base(internalErrorCode, message, innerException)
+        {}
+
+        protected SystemApiException(SerializationInfo info, StreamingContext context) : base(info, context)
+        {}
+    }
+}
