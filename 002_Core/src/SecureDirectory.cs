@@ -67,7 +67,7 @@ namespace Core
             }
             catch (Exception e)
             {
-                throw new SetupException(InternalErrorCode.UnknownError, "Creating secure directory failed", e);
+                throw new SetupException(InternalErrorCode.Unknown, "Creating secure directory failed", e);
             }
         }
 
@@ -95,7 +95,7 @@ namespace Core
             }
             catch (Exception e)
             {
-                throw new SetupException(InternalErrorCode.UnknownError, "Creating secure directory failed", e);
+                throw new SetupException(InternalErrorCode.Unknown, "Creating secure directory failed", e);
             }
         }
 
@@ -109,7 +109,7 @@ namespace Core
             }
             catch (Exception e)
             {
-                throw new SetupException(InternalErrorCode.SecureDirectoryCreateFailed, "Creating secure directory failed", e);
+                throw new SetupException(InternalErrorCode.SecureDirectory_CreatingSecureDirFailed, "Creating secure directory failed", e);
             }
         }
 

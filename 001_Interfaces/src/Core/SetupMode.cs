@@ -8,6 +8,8 @@ namespace Interfaces.Core
         Help,
         VmdComponents,
         ExtractDrivers,
-        Default
+        Default,
+        RaidSwitch,
+        RaidSwitchSafeMode
     }
 }

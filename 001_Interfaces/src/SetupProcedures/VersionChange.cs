@@ -11,6 +11,7 @@ namespace Interfaces.SetupProcedures
         /// <summary>
         /// Clean means no earlier version was found.
         /// </summary>
-        Clean
+        Clean,
+        Reinstall
     }
 }

@@ -107,7 +107,7 @@ namespace Core.Cim
                 // Any failure to open the session is wrapped so callers only have to handle
                 // SetupException.
                 throw new SetupException(
-                    InternalErrorCode.CimSessionError,
+                    InternalErrorCode.CimHelper_CreatingCimSessionFailed,
                     "Creating CIM session for localhost failed.",
                     ex);
             }
@@ -386,7 +386,7 @@ namespace Core.Cim
             if (returnValue != 0)
             {
                 throw new SetupException(
-                    InternalErrorCode.CimRestartError,
+                    InternalErrorCode.CimHelper_RestartFailed,
                     $"Invoking restart failed with code {returnValue:X}");
             }
         }
@@ -421,7 +421,7 @@ namespace Core.Cim
             }
 
             throw new SetupException(
-                InternalErrorCode.CimEnumerateError,
+                InternalErrorCode.CimHelper_EnumerationFailed,
                 $"Failed to enumerate {className} classes");
         }
 

@@ -150,7 +150,7 @@ namespace Core.CommandLine
             // by only one argument fails here.
             if (option.ParamsNumber > queue.Count)
             {
-                throw new CommandLineParserException(InternalErrorCode.InsufficientParameters, "Insufficient number of parameters");
+                throw new CommandLineParserException(InternalErrorCode.CommandLineParser_InsufficientNumberOfParameters, "Insufficient number of parameters");
             }
             List<string> list = new List<string>();
             for (int i = 0; i < option.ParamsNumber; i++)
@@ -159,7 +159,7 @@ namespace Core.CommandLine
                 // beginning with "-" or "/" cannot be passed as a value.
                 if (Regex.Match(queue.Peek(), OptionPattern).Success)
                 {
-                    throw new CommandLineParserException(InternalErrorCode.InsufficientParameters, "Option parameter expected but another option found");
+                    throw new CommandLineParserException(InternalErrorCode.CommandLineParser_InsufficientNumberOfParameters, "Option parameter expected but another option found");
                 }
                 list.Add(queue.Dequeue());
             }

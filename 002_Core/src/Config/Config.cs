@@ -39,12 +39,15 @@ namespace Core.Config
         public bool OnlyDriver { get; set; }
 
         /// <inheritdoc/>
+        public bool ReportFileSwitch { get; set; }
+
+        /// <inheritdoc/>
         public uint SafeModeInstReturnCode { get; set; }
 
         /// <inheritdoc/>
         public ISecureDirectory SafeModeInstDir { get; set; }
         /// <inheritdoc/>
-        public SetupMode SetupMode { get; set; } = SetupMode.Install;
+        public SetupMode SetupMode { get; set; } = SetupMode.Default;
         /// <inheritdoc/>
         public bool SilentMode { get; set; }
 

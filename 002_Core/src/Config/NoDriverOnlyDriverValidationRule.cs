@@ -21,7 +21,7 @@ namespace Core.Config
             // rejected.
             if (config.NoDriver && config.OnlyDriver)
             {
-                throw new CommandLineParserException(InternalErrorCode.InvalidOptions, "The /nodrv and /onlydriver options cannot be specified together");
+                throw new CommandLineParserException(InternalErrorCode.CommandLineParser_ValidationFailed, "The /nodrv and /onlydriver options cannot be specified together");
             }
         }
     }

@@ -20,7 +20,7 @@ namespace Core.Config
             // mode itself without any EULA switch.
             if (config.SilentMode && !config.EulaAccepted && config.SetupMode != SetupMode.ExtractDrivers)
             {
-                throw new CommandLineParserException(InternalErrorCode.NoAcceptLicense, "The silent mode (/s) requires confirmation of End User License Agreement by providing mandatory command line option /acceptEULA.");
+                throw new CommandLineParserException(InternalErrorCode.Setup_Eula_Not_Accepted, "The silent mode (/s) requires confirmation of End User License Agreement by providing mandatory command line option /acceptEULA.");
             }
         }
     }

@@ -20,7 +20,7 @@ namespace Core.Config
             // not matter, since this runs after parsing.
             if (config.SetupMode == SetupMode.RaidSwitch && !config.SilentMode)
             {
-                throw new CommandLineParserException(InternalErrorCode.InvalidOptions, "RaidSwitch may be used only in silent mode (\"/s\").");
+                throw new CommandLineParserException(InternalErrorCode.CommandLineParser_ValidationFailed, "RaidSwitch may be used only in silent mode (\"/s\").");
             }
         }
     }

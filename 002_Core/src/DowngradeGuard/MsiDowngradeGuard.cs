@@ -84,7 +84,7 @@ namespace Core.DowngradeGuard
             catch (Exception e)
             {
                 _logger.Error(e, "Failed to install downgrade guard MSI packages.");
-                throw new SetupException(InternalErrorCode.GenericException, "Failed to install downgrade guard MSI packages. Unexpected generic exception.", e);
+                throw new SetupException(InternalErrorCode.Unknown, "Failed to install downgrade guard MSI packages. Unexpected generic exception.", e);
             }
         }
 

@@ -43,18 +43,18 @@ namespace Core.DowngradeGuard
             {
                 // The version is stored as Major.Minor only, for example "17.5".
                 _regApi.SetValue(
-                    RegistryRootKeyName.HKLM,
+                    RegistryRootKeyName.LocalMachine,
                     _relativeRstRegKeyPath,
                     _downgradeVersionValueName,
                     $"{MIN_DOWNGRADE_VERSION.Major}.{MIN_DOWNGRADE_VERSION.Minor}",
-                    RegistryApiValueKind.RegSz);
+                    RegistryApiValueKind.String);
 
                 _regApi.SetValue(
-                    RegistryRootKeyName.HKLM,
+                    RegistryRootKeyName.LocalMachine,
                     _relativeRstRegKeyPath,
                     _downgradeRequiredFeatures,
                     (uint)REQUIRED_FEATURES,
-                    RegistryApiValueKind.RegDword);
+                    RegistryApiValueKind.DWord);
             }
             catch (Exception e)
             {
@@ -83,7 +83,7 @@ namespace Core.DowngradeGuard
                     DowngradeRequiredFeatures.None;
 
                 var downgradeAllowedVersionString = _regApi.GetValue(
-                    RegistryRootKeyName.HKLM,
+                    RegistryRootKeyName.LocalMachine,
                     _relativeRstRegKeyPath,
                     _downgradeVersionValueName,
                     null) as string;
@@ -110,7 +110,7 @@ namespace Core.DowngradeGuard
                 downgradeRequiredFeatures =
                     (DowngradeRequiredFeatures)Convert.ChangeType(
                         _regApi.GetValue(
-                            RegistryRootKeyName.HKLM,
+                            RegistryRootKeyName.LocalMachine,
                             _relativeRstRegKeyPath,
                             _downgradeRequiredFeatures,
                             DowngradeRequiredFeatures.None),

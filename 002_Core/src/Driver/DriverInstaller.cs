@@ -37,18 +37,18 @@ namespace Core.Driver
             // The native result is read as a Windows error code; rebootIsRequired is only
             // meaningful for this call.
             WindowsError status = (WindowsError)_nativeDriverInstaller.InstallDriver(infDocument.Path, forceOnDevice, out bool rebootIsRequired);
-            if (status != WindowsError.Ok)
+            if (status != WindowsError.SUCCESS)
             {
                 _logger.Warn(string.Format("Native Install Driver failed. ErrorCode: 0x{0:X}. Inf: {1}", status, infDocument.Name));
                 // When the same driver is already installed the call counts as success and its
                 // reboot flag is still returned.
-                if (status == WindowsError.AlreadyExists)
+                if (status == WindowsError.ALREADY_EXISTS)
                 {
                     _logger.Warn("Same driver is already installed. Ignoring installation return code.");
                 }
                 else
                 {
-                    throw new DriverInstallerException(InternalErrorCode.DriverInstallFailed,
+                    throw new DriverInstallerException(InternalErrorCode.DriverInstaller_DriverInstallFailed,
                         string.Format("Driver installation failed (0x{0:X}).", status));
                 }
             }

@@ -111,7 +111,7 @@ namespace Core.Driver
             // stops throwing.
             if (driverPackage == null)
             {
-                throw new SetupException(InternalErrorCode.FileNotFound, "DriverPackage is null", new ArgumentNullException(nameof(driverPackage)));
+                throw new SetupException(InternalErrorCode.DriverRepository_DriverExtractFailed, "DriverPackage is null", new ArgumentNullException(nameof(driverPackage)));
             }
 
             _logger.Info("Extracting " + driverPackage.Name + " drivers");
@@ -135,7 +135,7 @@ namespace Core.Driver
             catch (Exception e)
             {
                 // Every failure, including delete and access errors, is reported as FileNotFound.
-                throw new SetupException(InternalErrorCode.FileNotFound, $"Extracting file {zipPath} to {unzippedDriversPath} failed", e);
+                throw new SetupException(InternalErrorCode.DriverRepository_DriverExtractFailed, $"Extracting file {zipPath} to {unzippedDriversPath} failed", e);
             }
 
             driverPackage.Path = unzippedDriversPath;
@@ -154,7 +154,7 @@ namespace Core.Driver
 
             if (driverPackage == null)
             {
-                throw new SetupException(InternalErrorCode.FileNotFound, "DriverPackage is null", new ArgumentNullException(nameof(driverPackage)));
+                throw new SetupException(InternalErrorCode.DriverRepository_DriverExtractFailed, "DriverPackage is null", new ArgumentNullException(nameof(driverPackage)));
             }
 
             _logger.Info("Extracting " + driverPackage.Name + " drivers");
@@ -176,7 +176,7 @@ namespace Core.Driver
             }
             catch (Exception e)
             {
-                throw new SetupException(InternalErrorCode.FileNotFound, $"Extracting file {zipPath} to {unzippedDriversPath} failed", e);
+                throw new SetupException(InternalErrorCode.DriverRepository_DriverExtractFailed, $"Extracting file {zipPath} to {unzippedDriversPath} failed", e);
             }
 
             driverPackage.Path = unzippedDriversPath;

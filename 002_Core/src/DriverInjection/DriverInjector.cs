@@ -11,7 +11,6 @@ namespace Core.DriverInjection
     using Interfaces.Core;
     using Interfaces.Core.Cim;
     using Interfaces.Core.DriverInjection;
-    using Interfaces.Core.Inf;
     using Interfaces.Core.SystemApi;
     using Interfaces.Logging;
     using Microsoft.Management.Infrastructure;
@@ -59,9 +58,9 @@ namespace Core.DriverInjection
         /// <summary>
         /// Injects driver in all recovery images on the recovery partitions found.
         /// </summary>
-        /// <param name="infDocument">InfDocument instance.</param>
+        /// <param name="driversPaths">Paths of the drivers to add to each image.</param>
         /// <param name="progress">Progress reporting.</param>
-        public async Task InjectDriverToRecoveryPartitionsAsync(IInfDocument infDocument, IProgress<int> progress)
+        public async Task InjectDriverToRecoveryPartitionsAsync(IEnumerable<string> driversPaths, IProgress<int> progress)
         {
             // Partitions without a winre.wim are skipped and logged; the rest are wrapped in
             // Partition, which may assign a temporary drive letter.
@@ -94,7 +93,7 @@ namespace Core.DriverInjection
                 // The secure mount directory is disposed right after each image, before the next
                 // image reuses the same path.
                 using var mountPath = _secureDirectoryCreator.Invoke(_recoveryImageMountPath);
-                await this.InjectDriverToImageAsync(systemDriveImagePath, mountPath.SecurePath, infDocument.Path, cumulatedProgress.Get());
+                await this.InjectDriverToImageAsync(systemDriveImagePath, mountPath.SecurePath, driversPaths, cumulatedProgress.Get());
             }
             else
             {
@@ -110,7 +109,7 @@ namespace Core.DriverInjection
                     _logger.Info($"Injection initiated to partition: {partition.DiskId}");
                     var fullImagePath = _fileSystem.Path.Combine($"{partition.DriveLetter}:\\", WinReFilePath);
                     using var mountPath = _secureDirectoryCreator.Invoke(_recoveryImageMountPath);
-                    await this.InjectDriverToImageAsync(fullImagePath, mountPath.SecurePath, infDocument.Path, cumulatedProgress.Get());
+                    await this.InjectDriverToImageAsync(fullImagePath, mountPath.SecurePath, driversPaths, cumulatedProgress.Get());
                 }
             }
         }
@@ -123,7 +122,7 @@ namespace Core.DriverInjection
             return _fileSystem.Path.Combine(systemDriveLetter, WinReFilePath);
         }
 
-        private async Task InjectDriverToImageAsync(string imagePath, string mountPath, string driverPath, IProgress<int> progress)
+        private async Task InjectDriverToImageAsync(string imagePath, string mountPath, IEnumerable<string> driversPaths, IProgress<int> progress)
         {
             // Mounting and unmounting each take half of this image's progress.
             var mountProgress = new CumulatedProgress(2, i => { progress.Report(i); });
@@ -143,7 +142,10 @@ namespace Core.DriverInjection
                     {
                         await Task.Run(() =>
                         {
-                            DismApi.AddDriver(session, driverPath, false);
+                            foreach (var driverPath in driversPaths)
+                            {
+                                DismApi.AddDriver(session, driverPath, false);
+                            }
                         });
 
                         _logger.Info("Driver successfully added");
@@ -183,7 +185,7 @@ namespace Core.DriverInjection
             }
             catch (Exception ex)
             {
-                throw new DriverInjectorException(InternalErrorCode.DriverInjectionGenericException, "Driver injection failed", ex);
+                throw new DriverInjectorException(InternalErrorCode.DriverInjector_DriverInjectionFailed, "Driver injection failed", ex);
             }
 
             progress.Report(100);
@@ -235,7 +237,7 @@ namespace Core.DriverInjection
             }
             catch (Exception e)
             {
-                throw new DriverInjectorException(InternalErrorCode.CreateDismSessionGenericException, "Creating DISM session failed", e);
+                throw new DriverInjectorException(InternalErrorCode.DriverInjector_CreatingDismSessionFailed, "Creating DISM session failed", e);
             }
 
             return session;

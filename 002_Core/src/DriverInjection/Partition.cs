@@ -82,7 +82,7 @@ namespace Core.DriverInjection
                 // system does not reassign one later. This runs even if the letter removal fails.
                 if (PartitionType == PartitionType.WindowsRecovery)
                 {
-                    _cimHelper.SetPartitionsNoDefaultDriveLetter(_instance, setValue: true);
+                    _cimHelper.SetPartitionsNoDefaultDriveLetter(_instance, newValue: true);
                 }
             }
         }

@@ -39,7 +39,7 @@ namespace Core.EmbeddedResources
             if (_extractionAssembly == null)
             {
                 _logger.Error("Assembly.GetEntryAssembly failed - result is null");
-                throw new EmbeddedResourceExtractorException(InternalErrorCode.UnableToGetCallingAssembly, "Unable to get entry assembly.");
+                throw new EmbeddedResourceExtractorException(InternalErrorCode.EmbeddedResourceExtractor_UnableToGetEntryAssembly, "Unable to get entry assembly.");
             }
 
             try
@@ -54,7 +54,7 @@ namespace Core.EmbeddedResources
             }
             catch(Exception ex)
             {
-                throw new EmbeddedResourceExtractorException(InternalErrorCode.UnableToExtractEmbeddedResource, 
+                throw new EmbeddedResourceExtractorException(InternalErrorCode.EmbeddedResourceExtractor_ExtractingEmbeddedResourceFailed, 
                     "Extracting embedded resource: " + resource.Name + " to " + filePath + " failed.", 
                     ex);
             }
@@ -67,7 +67,7 @@ namespace Core.EmbeddedResources
             if (_extractionAssembly == null)
             {
                 _logger.Error("Assembly.GetEntryAssembly failed - result is null");
-                throw new EmbeddedResourceExtractorException(InternalErrorCode.UnableToGetCallingAssembly, "Unable to get entry assembly.");
+                throw new EmbeddedResourceExtractorException(InternalErrorCode.EmbeddedResourceExtractor_UnableToGetEntryAssembly, "Unable to get entry assembly.");
             }
 
             try
@@ -82,7 +82,7 @@ namespace Core.EmbeddedResources
             }
             catch (Exception ex)
             {
-                throw new EmbeddedResourceExtractorException(InternalErrorCode.UnableToExtractEmbeddedResource,
+                throw new EmbeddedResourceExtractorException(InternalErrorCode.EmbeddedResourceExtractor_ExtractingEmbeddedResourceFailed,
                     "Extracting embedded resource: " + resource.Name + " to " + filePath + " failed.",
                     ex);
             }
@@ -102,7 +102,7 @@ namespace Core.EmbeddedResources
             }
             catch (Exception ex)
             {
-                throw new EmbeddedResourceExtractorException(InternalErrorCode.UnableToExtractEmbeddedResource,
+                throw new EmbeddedResourceExtractorException(InternalErrorCode.EmbeddedResourceExtractor_ExtractingEmbeddedResourceFailed,
                     "Extracting embedded resource: " + resourceName + " to string in memory failed.",
                     ex);
             }

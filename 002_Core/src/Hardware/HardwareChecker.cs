@@ -149,7 +149,7 @@ namespace Core.Hardware
                         }
                     }
                 }
-                return SataControllerMode.AhciNonRaid;
+                return SataControllerMode.Ahci;
             });
         }
 
@@ -167,7 +167,7 @@ namespace Core.Hardware
                     }
                 }
             }
-            return SataControllerMode.AhciNonRaid;
+            return SataControllerMode.Ahci;
         }
 
         /// <summary>

@@ -147,7 +147,7 @@ namespace Core.Inf
         {
             if (value.IsNull())
             {
-                throw new InfDocumentException(InternalErrorCode.InfDocumentNotLoaded, "Content not loaded");
+                throw new InfDocumentException(InternalErrorCode.InfDocument_InvalidAccess, "Content not loaded");
             }
             
             return value;

@@ -64,7 +64,7 @@ namespace Core.Inf
             catch (Exception ex)
             {
                 throw new InfParserException(
-                    InternalErrorCode.InfReadError, "Reading the " + filePath + " file failed.", ex);
+                    InternalErrorCode.InfParser_ReadingFileFailed, "Reading the " + filePath + " file failed.", ex);
             }
 
             return this.Parse(text, filePath, doc);
@@ -77,20 +77,20 @@ namespace Core.Inf
             if (text.IsNull() || !text.Any(l => !string.IsNullOrEmpty(l) && !string.IsNullOrWhiteSpace(l)))
             {
                 throw new InfParserException(
-                    InternalErrorCode.InfTextEmpty,
+                    InternalErrorCode.InfParser_TextToParseNullOrEmpty,
                     "Text to parse is null or empty",
                     new ArgumentNullException("text"));
             }
 
             if (filePath.IsNull())
             {
-                throw new InfParserException(InternalErrorCode.ArgumentError, "Provided inf file path is null.");
+                throw new InfParserException(InternalErrorCode.InfParser_ArgumentIsNull, "Provided inf file path is null.");
             }
 
             if (doc.IsNull())
             {
                 throw new InfParserException(
-                    InternalErrorCode.ArgumentError, "Inf document object to be parsed is null.");
+                    InternalErrorCode.InfParser_ArgumentIsNull, "Inf document object to be parsed is null.");
             }
 
             var infSections = this.ParseInfSections(text);
@@ -147,7 +147,7 @@ namespace Core.Inf
             IEnumerable<string> result;
             if (!this.TryGetSection(infSections, sectionName, out result))
             {
-                throw new InfParserException(InternalErrorCode.InfSectionNotFound, "Section " + sectionName + " not found");
+                throw new InfParserException(InternalErrorCode.InfParser_SectionNotFound, "Section " + sectionName + " not found");
             }
 
             return result;
@@ -162,7 +162,7 @@ namespace Core.Inf
             if (string.IsNullOrEmpty(sectionName))
             {
                 throw new InfParserException(
-                    InternalErrorCode.InfSectionNameEmpty,
+                    InternalErrorCode.InfParser_SectionNameNullOrEmpty,
                     "Section name is null or empty",
                     new ArgumentNullException("sectionName"));
             }
@@ -205,7 +205,7 @@ namespace Core.Inf
             if (string.IsNullOrEmpty(driverVerLine))
             {
                 throw new InfParserException(
-                    InternalErrorCode.DriverVersionLineEmpty,
+                    InternalErrorCode.InfParser_DriverVersionLineNullOrEmpty,
                     "Driver version line is null or empty",
                     new ArgumentNullException("driverVerLine"));
             }
@@ -223,11 +223,11 @@ namespace Core.Inf
                 catch (Exception ex)
                 {
                     throw new InfParserException(
-                        InternalErrorCode.DriverDateParseError, "Driver version date parse failed!", ex);
+                        InternalErrorCode.InfParser_DriverVersionDateParseFailed, "Driver version date parse failed!", ex);
                 }
             }
 
-            throw new InfParserException(InternalErrorCode.DriverDateParseError, "Driver version date parse failed!");
+            throw new InfParserException(InternalErrorCode.InfParser_DriverVersionDateParseFailed, "Driver version date parse failed!");
         }
 
         private Version ParseDriverVersion(string driverVerLine)
@@ -235,7 +235,7 @@ namespace Core.Inf
             if (string.IsNullOrEmpty(driverVerLine))
             {
                 throw new InfParserException(
-                    InternalErrorCode.DriverVersionLineEmpty,
+                    InternalErrorCode.InfParser_DriverVersionLineNullOrEmpty,
                     "Driver version line is null or empty",
                     new ArgumentNullException("driverVerLine"));
             }
@@ -252,11 +252,11 @@ namespace Core.Inf
                 catch (Exception ex)
                 {
                     throw new InfParserException(
-                        InternalErrorCode.DriverVersionParseError, "Driver version parse failed!", ex);
+                        InternalErrorCode.InfParser_DriverVersionParseFailed, "Driver version parse failed!", ex);
                 }
             }
 
-            throw new InfParserException(InternalErrorCode.DriverVersionParseError, "Driver version parse failed!");
+            throw new InfParserException(InternalErrorCode.InfParser_DriverVersionParseFailed, "Driver version parse failed!");
         }
 
         private string ParseClassName(IEnumerable<string> versionLines)
@@ -276,7 +276,7 @@ namespace Core.Inf
             }
 
             throw new InfParserException(
-                InternalErrorCode.InfClassNameParseError, "Failed to match device class entry in Version section");
+                InternalErrorCode.InfParser_DeviceClassEntryNotFound, "Failed to match device class entry in Version section");
         }
 
         private Guid? ParseExtensionId(IEnumerable<string> versionLines)
@@ -342,7 +342,7 @@ namespace Core.Inf
             if (string.IsNullOrEmpty(manufaturerSectionLine))
             {
                 throw new InfParserException(
-                    InternalErrorCode.ManufacturerSectionLineEmpty,
+                    InternalErrorCode.InfParser_ManufacturerSectionLineNullOrEmpty,
                     "Manufacturer section line is null or empty",
                     new ArgumentNullException("manufaturerSectionLine"));
             }
@@ -412,7 +412,7 @@ namespace Core.Inf
             }
 
             throw new InfParserException(
-                InternalErrorCode.InfCatFileParseError, "Could not parse catalog file entry.");
+                InternalErrorCode.InfParser_CatalogFileEntryNotFound, "Could not parse catalog file entry.");
         }
     }
 }

@@ -71,12 +71,12 @@ namespace Core.Inf
             // A null bundle passes this check and then fails on driverBundle.Path below.
             if (driverBundle.IsNotNull() && !driverBundle.IsExtracted)
             {
-                throw new SetupException(InternalErrorCode.InfUnableToParse, $"Driver bundle {driverBundle.Name} was not extracted before loading inf {document.Name}");
+                throw new SetupException(InternalErrorCode.Setup_DriverNotExtracted, $"Driver bundle {driverBundle.Name} was not extracted before loading inf {document.Name}");
             }
             var path = _fileSystem.Path.Combine(driverBundle.Path, document.Name);
             if (!_fileSystem.File.Exists(path))
             {
-                throw new InfDocumentException(InternalErrorCode.InfMissingFile, $"Coudn't find {document.Name} in selected path");
+                throw new InfDocumentException(InternalErrorCode.InfDocument_InfNotExist, $"Coudn't find {document.Name} in selected path");
             }
 
             // Parse fills or replaces the document; the reassignment only changes the local

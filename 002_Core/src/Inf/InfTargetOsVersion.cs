@@ -24,7 +24,7 @@ namespace Core.Inf
             // nowhere, case-insensitively.
             if (!match.Success)
             {
-                throw new InfParserException(InternalErrorCode.InfParseCouldntMatchTargetVersion, "Failed to match inf target os version. Input was: " + sourceString);
+                throw new InfParserException(InternalErrorCode.InfParser_TargetOsVersionNotRecognized, "Failed to match inf target os version. Input was: " + sourceString);
             }
 
             // When no architecture is present, Architecture keeps the enum default value.
@@ -33,24 +33,24 @@ namespace Core.Inf
                 switch (match.Groups["arch"].Value.ToLower().Trim())
                 {
                     case "x86":
-                        Architecture = InfTargetOsArch.X86;
+                        Architecture = InfTargetOsArch.x86;
                         break;
                     case "ia64":
-                        Architecture = InfTargetOsArch.Ia64;
+                        Architecture = InfTargetOsArch.ia64;
                         break;
                     case "amd64":
-                        Architecture = InfTargetOsArch.Amd64;
+                        Architecture = InfTargetOsArch.amd64;
                         break;
                     case "arm":
-                        Architecture = InfTargetOsArch.Arm;
+                        Architecture = InfTargetOsArch.arm;
                         break;
                     case "arm64":
-                        Architecture = InfTargetOsArch.Arm64;
+                        Architecture = InfTargetOsArch.arm64;
                         break;
                     // Any architecture outside these five makes the whole decoration unusable
                     // instead of being ignored.
                     default:
-                        throw new InfParserException(InternalErrorCode.InfParseCouldntMatchTargetVersion, "Failed to match inf architecture. Input was: " + sourceString);
+                        throw new InfParserException(InternalErrorCode.InfParser_TargetOsVersionNotRecognized, "Failed to match inf architecture. Input was: " + sourceString);
                 }
             }
 
@@ -85,7 +85,7 @@ namespace Core.Inf
             }
             catch(FormatException ex)
             {
-                throw new InfParserException(InternalErrorCode.InfParseCouldntMatchTargetVersion, "Failed to parse part of target version string. Input was: " + sourceString, ex);
+                throw new InfParserException(InternalErrorCode.InfParser_TargetOsVersionNotRecognized, "Failed to parse part of target version string. Input was: " + sourceString, ex);
             }
         }
 

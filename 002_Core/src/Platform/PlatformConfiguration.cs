@@ -44,7 +44,7 @@ namespace Core.Platform
             get
             {
                 if(_isVMDSupported.IsNull())
-                    throw new SetupException(InternalErrorCode.NotInitialized, "VMD support not evaluated");
+                    throw new SetupException(InternalErrorCode.Setup_PlatformSupportNotEvaluated, "VMD support not evaluated");
 
                 return _isVMDSupported == true;
             }
@@ -55,7 +55,7 @@ namespace Core.Platform
             get
             {
                 if(_isAHCISupported.IsNull())
-                    throw new SetupException(InternalErrorCode.NotInitialized, "AHCI support not evaluated");
+                    throw new SetupException(InternalErrorCode.Setup_PlatformSupportNotEvaluated, "AHCI support not evaluated");
 
                 return _isAHCISupported == true;
             }
@@ -66,7 +66,7 @@ namespace Core.Platform
             get
             {
                 if(_isRAIDSupported.IsNull())
-                    throw new SetupException(InternalErrorCode.NotInitialized, "RAID support not evaluated");
+                    throw new SetupException(InternalErrorCode.Setup_PlatformSupportNotEvaluated, "RAID support not evaluated");
 
                 return _isRAIDSupported == true;
             }
@@ -76,7 +76,7 @@ namespace Core.Platform
             get
             {
                 if (_isRklSAhciMode.IsNull())
-                    throw new SetupException(InternalErrorCode.NotInitialized, "RKL-S platform detection not performed");
+                    throw new SetupException(InternalErrorCode.Setup_PlatformSupportNotEvaluated, "RKL-S platform detection not performed");
 
                 // Rocket Lake-S in AHCI mode rules out the switch even when the firmware exposes
                 // RstConfig.
@@ -97,7 +97,7 @@ namespace Core.Platform
             get
             {
                 if (_isSataControllerInRAID.IsNull())
-                    throw new SetupException(InternalErrorCode.NotInitialized, "Sata Controller state not evaluated");
+                    throw new SetupException(InternalErrorCode.Setup_PlatformSupportNotEvaluated, "Sata Controller state not evaluated");
 
                 return _isSataControllerInRAID == true;
             }
@@ -108,7 +108,7 @@ namespace Core.Platform
             get
             {
                 if (_baseDriverVersionChange.IsNull())
-                    throw new SetupException(InternalErrorCode.NotInitialized, "Version change not evaluated");
+                    throw new SetupException(InternalErrorCode.Setup_PlatformSupportNotEvaluated, "Version change not evaluated");
 
                 return _baseDriverVersionChange.Value;
             }
@@ -135,7 +135,7 @@ namespace Core.Platform
         private void SetVersionChange()
         {
             IDevice baseDevice = null;
-            _baseDriverVersionChange = VersionChange.NotInstalled;
+            _baseDriverVersionChange = VersionChange.Clean;
 
             // When several modes are supported, VMD takes priority over AHCI, and AHCI over RAID.
             if (IsVmdSupported)
@@ -239,7 +239,7 @@ namespace Core.Platform
                 return VersionChange.Reinstall; // Unknown storage device, installed standard driver
             }
 
-            return VersionChange.NotInstalled; // No driver detected
+            return VersionChange.Clean; // No driver detected
         }
 
         private void SetIsRocketLakeSAhciMode()

@@ -66,7 +66,7 @@ namespace Core.RaidSwitch
             // Requesting a switch without firmware support is an error, whereas the cleanup below
             // silently returns in the same case.
             if(!IsUefiBasedSystem || !IsRstConfigVariablePresent)
-                throw new SetupException(InternalErrorCode.UnsupportedRaidSwitch, "Could not find RAID switch UEFI variable. Consider feature as unupported by BIOS.");
+                throw new SetupException(InternalErrorCode.RaidSwitch_BiosNotSupported, "Could not find RAID switch UEFI variable. Consider feature as unupported by BIOS.");
 
             // The variable is read, changed and written back whole, so the other fields in
             // RstConfig keep their values.
@@ -115,7 +115,7 @@ namespace Core.RaidSwitch
             if (process.ExitCode != 0)
             {
                 if(mode == BootMode.Safe)
-                    throw new SetupException(InternalErrorCode.UnableSafeBoot, "Setting safe boot mode returned error.");
+                    throw new SetupException(InternalErrorCode.RaidSwitch_FailedToSetSafeBootMode, "Setting safe boot mode returned error.");
 
                 _logger.Warn(String.Format("Set boot mode to normal returned non zero result code: {0}", process.ExitCode));
             }

@@ -1,4 +1,5 @@
 using Interfaces.Core.SystemApi;
+using System.Collections.Generic;
 using System.IO;
 using System.Security.AccessControl;
 
@@ -36,6 +37,21 @@ namespace Core.SystemApi
         public void SetAccessControl(string dir, DirectorySecurity directorySecurity)
         {
             Directory.SetAccessControl(dir, directorySecurity);
+        }
+
+        public DirectorySecurity GetAccessControl(string dir)
+        {
+            return Directory.GetAccessControl(dir);
+        }
+
+        public DirectoryInfo GetParent(string dir)
+        {
+            return Directory.GetParent(dir);
+        }
+
+        public IEnumerable<string> GetFiles(string directory)
+        {
+            return Directory.GetFiles(directory);
         }
     }
 }

@@ -1,5 +1,5 @@
 using System.IO;
-using System.Security.Principal;
+using System.Security.AccessControl;
 using Interfaces.Core.SystemApi;
 
 namespace Core.SystemApi
@@ -14,9 +14,19 @@ namespace Core.SystemApi
             File.Copy(sourceFileName, destFileName, overwrite);
         }
 
+        public FileStream Create(string path, int bufferSize, FileOptions options, FileSecurity fileSecurity)
+        {
+            return File.Create(path, bufferSize, options, fileSecurity);
+        }
+
         public void Delete(string path)
         {
             File.Delete(path);
+        }
+
+        public void Move(string path, string newFileName)
+        {
+            File.Move(path, newFileName);
         }
 
         public bool Exists(string path)

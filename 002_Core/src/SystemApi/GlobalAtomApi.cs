@@ -12,7 +12,7 @@ namespace Core.SystemApi
     public class GlobalAtomApi : IGlobalAtomApi
     {
         private readonly ILogger _logger;
-        private const InternalErrorCode _atomError = InternalErrorCode.ObjectExists;
+        private const InternalErrorCode _atomError = InternalErrorCode.SystemApi_UnexpectedErrorCodeReturned;
 
         public GlobalAtomApi(ILogger logger)
         {
@@ -57,7 +57,7 @@ namespace Core.SystemApi
             {
                 var lastError = Marshal.GetLastWin32Error();
                 // A missing atom is an expected outcome and yields null rather than an exception.
-                if(lastError == (int)WindowsError.NotFound)
+                if(lastError == (int)WindowsError.FILE_NOT_FOUND)
                 {
                     _logger.Info("Global atom not found " + name);
                     return null;

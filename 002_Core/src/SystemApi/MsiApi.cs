@@ -84,18 +84,18 @@ namespace Core.SystemApi
             return await Task.Run(() =>
             {
                 var result = new List<MsiPackage>();
-                var error = WindowsError.Success;
+                var error = WindowsError.SUCCESS;
                 uint index = 0;
                 // Indexes must increase by one from zero with no gaps; the loop stops at the first
                 // non-success code, which normally is NoMoreItems.
-                while (error == WindowsError.Success)
+                while (error == WindowsError.SUCCESS)
                 {
                     // A product code is a 38-character GUID string, so 40 characters hold it plus
                     // the terminator.
                     var productCode = new StringBuilder(40);
                     error = (WindowsError)MsiEnumRelatedProducts(upgradeCode, 0, index, productCode);
 
-                    if (error == WindowsError.Success)
+                    if (error == WindowsError.SUCCESS)
                     {
                         var msiPackage = GetInstalledProduct(productCode.ToString());
                         result.Add(msiPackage);
@@ -107,12 +107,12 @@ namespace Core.SystemApi
                 // NoMoreItems is the normal end of the enumeration.
                 switch (error)
                 {
-                    case WindowsError.Success:
-                    case WindowsError.NoMoreItems:
+                    case WindowsError.SUCCESS:
+                    case WindowsError.NO_MORE_ITEMS:
                         return (result);
 
                     default:
-                        throw new SystemApiException(InternalErrorCode.ObjectExists, string.Format("MSI API. Error returned when enumerating related packages. Upgrade code: {0}, Error: {1}", upgradeCode, error));
+                        throw new SystemApiException(InternalErrorCode.SystemApi_UnexpectedErrorCodeReturned, string.Format("MSI API. Error returned when enumerating related packages. Upgrade code: {0}, Error: {1}", upgradeCode, error));
                 }
             });
         }
@@ -140,13 +140,13 @@ namespace Core.SystemApi
                 {
                     // The reboot-related codes still mean the uninstall succeeded, so they are not
                     // treated as failures.
-                    case WindowsError.Success:
-                    case WindowsError.SuccessRebootRequired:
-                    case WindowsError.SuccessRebootInitiated:
+                    case WindowsError.SUCCESS:
+                    case WindowsError.SUCCESS_REBOOT_REQUIRED:
+                    case WindowsError.SUCCESS_REBOOT_INITIATED:
                         break;
 
                     default:
-                        throw new SystemApiException(InternalErrorCode.ObjectExists,
+                        throw new SystemApiException(InternalErrorCode.SystemApi_UnexpectedErrorCodeReturned,
                             string.Format(
                                 "MSI API. Uninstalling package failed. Package {0}, {1}. Error {2} ", 
                                 package.Name,
@@ -174,13 +174,13 @@ namespace Core.SystemApi
                 switch (error)
                 {
                     // Reboot-required and reboot-initiated codes count as a successful install.
-                    case WindowsError.Success:
-                    case WindowsError.SuccessRebootRequired:
-                    case WindowsError.SuccessRebootInitiated:
+                    case WindowsError.SUCCESS:
+                    case WindowsError.SUCCESS_REBOOT_REQUIRED:
+                    case WindowsError.SUCCESS_REBOOT_INITIATED:
                         break;
 
                     default:
-                        throw new SystemApiException(InternalErrorCode.ObjectExists, string.Format("MSI API. Installing package failed. Package {0}. Error {1} ", packagePath, error));
+                        throw new SystemApiException(InternalErrorCode.SystemApi_UnexpectedErrorCodeReturned, string.Format("MSI API. Installing package failed. Package {0}. Error {1} ", packagePath, error));
                 }
             });
         }
@@ -205,7 +205,7 @@ namespace Core.SystemApi
             var value = new StringBuilder(capacity);
             
             var error = (WindowsError)MsiGetProductInfo(productCode, property, value, ref capacity);
-            if (error == WindowsError.MoreData)
+            if (error == WindowsError.MORE_DATA)
             {
                 capacity += 2; //make room for the terminating null character
                 value = new StringBuilder(capacity); //prepares for more data in buffer
@@ -214,8 +214,8 @@ namespace Core.SystemApi
 
             // Any error other than MoreData on the first try, or any failure on the retry, is
             // thrown.
-            if (error != WindowsError.Success)
-                throw new SystemApiException(InternalErrorCode.ObjectExists,
+            if (error != WindowsError.SUCCESS)
+                throw new SystemApiException(InternalErrorCode.SystemApi_UnexpectedErrorCodeReturned,
                     $"MSI API. Retrieving product ({productCode}) property ({property}) returned win32 error {error}");
 
             return value.ToString();

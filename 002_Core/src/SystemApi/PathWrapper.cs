@@ -48,5 +48,10 @@ namespace Core.SystemApi
         {
             return Path.GetFileNameWithoutExtension(path);
         }
+
+        public string GetExtension(string path)
+        {
+            return Path.GetExtension(path);
+        }
     }
 }

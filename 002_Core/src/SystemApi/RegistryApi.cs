@@ -21,14 +21,14 @@ namespace Core.SystemApi
             }
         }
 
-        public void SetValue(RegistryRootKeyName rootName, string subkeyName, string valueName, object value, RegistryApiValueKind valueKind = RegistryApiValueKind.RegString)
+        public void SetValue(RegistryRootKeyName rootName, string subkeyName, string valueName, object value, RegistryApiValueKind valueKind = RegistryApiValueKind.String)
         {
             var useRootKey = GetRootKey(rootName);
             // CreateSubKey opens or creates the key with write access, so SetValue works whether
             // the key existed before or not.
             using (var key = useRootKey.CreateSubKey(subkeyName))
             {
-                key.SetValue(valueName, value, valueKind);
+                key.SetValue(valueName, value, (RegistryValueKind)valueKind);
             }
         }
 
@@ -51,7 +51,7 @@ namespace Core.SystemApi
                 case nameof(RegistryRootKeyName.CurrentConfig):
                     return Registry.CurrentConfig;
                 default:
-                    throw new SystemApiException(InternalErrorCode.RegistryApiUnexpectedError, $"RegistryApi: unexpected root key name {rootName}");
+                    throw new SystemApiException(InternalErrorCode.SystemApi_UnexpectedEnumValue, $"RegistryApi: unexpected root key name {rootName}");
             }
         }
    }

@@ -156,7 +156,7 @@ namespace Core.Uefi
                 if (NativeMethods.GetFirmwareEnvironmentVariable(RstOptaneVariableName, RstOptaneConfigGuid, buffer, 1) == 0)
                 {
                     int hr = Marshal.GetHRForLastWin32Error();
-                    throw new UefiManagerException(InternalErrorCode.UefiGetVariableFail, "Unable to get 'RstOptaneConfig' environment variable", Marshal.GetExceptionForHR(hr));
+                    throw new UefiManagerException(InternalErrorCode.UefiManager_UnableToGetRstConfig, "Unable to get 'RstOptaneConfig' environment variable", Marshal.GetExceptionForHR(hr));
                 }
                 config = Marshal.ReadByte(buffer);
             }
@@ -166,7 +166,7 @@ namespace Core.Uefi
             }
             catch(Exception e)
             {
-                throw new UefiManagerException(InternalErrorCode.UefiGetVariableFail, "Unable to get 'RstOptaneConfig' environment variable", e);
+                throw new UefiManagerException(InternalErrorCode.UefiManager_UnableToGetRstConfig, "Unable to get 'RstOptaneConfig' environment variable", e);
             }
             finally
             {
@@ -195,7 +195,7 @@ namespace Core.Uefi
             }
             catch (Exception e)
             {
-                throw new UefiManagerException(InternalErrorCode.UefiSetVariableFail, "Unable to set 'RstOptaneConfig' environment variable", e);
+                throw new UefiManagerException(InternalErrorCode.UefiManager_UnableToSetRstConfig, "Unable to set 'RstOptaneConfig' environment variable", e);
             }
             finally
             {
@@ -204,7 +204,7 @@ namespace Core.Uefi
 
             if (!success)
             {
-                throw new UefiManagerException(InternalErrorCode.UefiSetVariableFail, "Unable to set 'RstOptaneConfig' environment variable", Marshal.GetExceptionForHR(hr));
+                throw new UefiManagerException(InternalErrorCode.UefiManager_UnableToSetRstConfig, "Unable to set 'RstOptaneConfig' environment variable", Marshal.GetExceptionForHR(hr));
             }
         }
 
@@ -223,13 +223,13 @@ namespace Core.Uefi
             {
                 var hr = Marshal.GetHRForLastWin32Error();
                 Exception e = Marshal.GetExceptionForHR(hr);
-                throw new UefiManagerException(InternalErrorCode.UefiSetPrivilegesFail, "LookupPrivilegeValue failed", e);
+                throw new UefiManagerException(InternalErrorCode.UefiManager_SetPrivilegeFailed, "LookupPrivilegeValue failed", e);
         }
 
             var currentProcess = System.Diagnostics.Process.GetCurrentProcess();
             if (currentProcess.Handle == IntPtr.Zero)
             {
-                throw new UefiManagerException(InternalErrorCode.UefiSetPrivilegesFail, "Unable to get current process handle");
+                throw new UefiManagerException(InternalErrorCode.UefiManager_SetPrivilegeFailed, "Unable to get current process handle");
             }
 
             // Process.Handle is owned by the Process object and is not closed here; only the token
@@ -239,7 +239,7 @@ namespace Core.Uefi
             {
                 var hr = Marshal.GetHRForLastWin32Error();
                 Exception e = Marshal.GetExceptionForHR(hr);
-                throw new UefiManagerException(InternalErrorCode.UefiSetPrivilegesFail, "OpenProcessToken failed", e);
+                throw new UefiManagerException(InternalErrorCode.UefiManager_SetPrivilegeFailed, "OpenProcessToken failed", e);
             }
 
             var tokenPrivileges = new NativeMethods.TOKEN_PRIVILEGES
@@ -279,7 +279,7 @@ namespace Core.Uefi
                 {
                     var hr = Marshal.GetHRForLastWin32Error();
                     Exception ex = Marshal.GetExceptionForHR(hr);
-                    throw new UefiManagerException(InternalErrorCode.UefiSetPrivilegesFail, "AdjustTokenPrivileges failed", ex);
+                    throw new UefiManagerException(InternalErrorCode.UefiManager_SetPrivilegeFailed, "AdjustTokenPrivileges failed", ex);
                 }
             }
             catch (UefiManagerException e)
@@ -290,7 +290,7 @@ namespace Core.Uefi
             }
             catch (Exception e)
             {
-                throw new UefiManagerException(InternalErrorCode.UefiSetPrivilegesFail, "Memory allocation for token privileges failed", e);
+                throw new UefiManagerException(InternalErrorCode.UefiManager_SetPrivilegeFailed, "Memory allocation for token privileges failed", e);
             }
             finally
             {
@@ -398,7 +398,7 @@ namespace Core.Uefi
                 }
             }
 
-            throw new UefiManagerException(InternalErrorCode.UefiUnableToGetWindowsBootManager, "Windows Boot Manager not found");
+            throw new UefiManagerException(InternalErrorCode.UefiManager_WindowsBootManagerNotFound, "Windows Boot Manager not found");
         }
     }
 }

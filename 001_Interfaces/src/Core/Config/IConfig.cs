@@ -16,6 +16,9 @@ namespace Interfaces.Core.Config
         bool SilentMode { get; set; }
         bool EulaAccepted { get; set; }
         bool ReportFileSwitch { get; set; }
+        uint SafeModeInstReturnCode { get; set; }
+        ISecureDirectory SafeModeInstDir { get; set; }
+        string NativeLauncherPath { get; set; }
         /// <summary>
         /// Throws when the settings do not fit together.
         /// </summary>

@@ -52,7 +52,11 @@ namespace Interfaces.Core.Driver
         /// <summary>
         /// Gets driver package
         /// </summary>
-        IDriverBundle Drivers { get; }
+        IDriverBundle LegacyDriver { get; }
+
+        IDriverBundle VmdDriver { get; }
+
+        IDriverBundle PinningComponent { get; }
 
         /// <summary>
         /// Loads driver package for extracting them into given secure directory

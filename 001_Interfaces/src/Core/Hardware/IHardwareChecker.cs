@@ -19,5 +19,9 @@ namespace Interfaces.Core.Hardware
         /// Gets the matched devices
         /// </summary>
         IEnumerable<IDevice> GetMatchedDevices(IEnumerable<string> deviceIds);
+
+        SataControllerMode GetSataControllerMode();
+
+        IEnumerable<IDevice> GetRaidControllers(IEnumerable<IDevice> devices);
     }
 }

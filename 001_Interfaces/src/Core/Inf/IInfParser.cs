@@ -7,12 +7,12 @@ namespace Interfaces.Core.Inf
         /// <summary>
         /// Takes lines already read; filePath fills Path and locates related files.
         /// </summary>
-        IInfDocument Parse(string[] text, string filePath);
+        IInfDocument Parse(string[] text, string filePath, IInfDocument doc);
 
-        IInfDocument Parse(string filePath);
+        IInfDocument Parse(string filePath, IInfDocument doc);
 
-        Task<IInfDocument> ParseAsync(string[] text, string filePath);
+        Task<IInfDocument> ParseAsync(string[] text, string filePath, IInfDocument doc);
 
-        Task<IInfDocument> ParseAsync(string filePath);
+        Task<IInfDocument> ParseAsync(string filePath, IInfDocument doc);
     }
 }

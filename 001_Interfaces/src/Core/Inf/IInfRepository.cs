@@ -10,6 +10,12 @@ namespace Interfaces.Core.Inf
 
         IInfDocument VmdInfDocument { get; }
 
+        IInfDocument AhciInfDocument { get; }
+
+        IInfDocument RaidInfDocument { get; }
+
+        IInfDocument PinningComponentInfDocument { get; }
+
         /// <summary>
         /// Needs bundles already extracted, since it parses the INF files on disk.
         /// </summary>

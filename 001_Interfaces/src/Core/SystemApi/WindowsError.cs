@@ -14,6 +14,7 @@ namespace Interfaces.Core.SystemApi
         INVALID_FUNCTION = 1,
         FILE_NOT_FOUND = 2,
         PATH_NOT_FOUND = 3,
+        ALREADY_EXISTS = 183,
         MORE_DATA = 234,
         NO_MORE_ITEMS = 259,
 

@@ -66,12 +66,12 @@ namespace Core.CommandLine.Options
                 // Only the drive or root must exist; the target folder itself need not exist yet.
                 if (!_fileSystem.Directory.Exists(_fileSystem.Path.GetPathRoot(filePath)))
                 {
-                    throw new CommandLineParserException(InternalErrorCode.InvalidPath, "Root path does not exists.");
+                    throw new CommandLineParserException(InternalErrorCode.CommandLineParser_InvalidPath, "Root path does not exists.");
                 }
             }
             catch (Exception ex)
             {
-                throw new CommandLineParserException(InternalErrorCode.InvalidPath, "Extract drivers root path is invalid.", ex);
+                throw new CommandLineParserException(InternalErrorCode.CommandLineParser_InvalidPath, "Extract drivers root path is invalid.", ex);
             }
         }
     }

@@ -67,19 +67,19 @@ namespace Core.CommandLine.Options
             }
             catch (Exception ex)
             {
-                throw new CommandLineParserException(InternalErrorCode.InvalidPath, "Invalid path", ex);
+                throw new CommandLineParserException(InternalErrorCode.CommandLineParser_InvalidPath, "Invalid path", ex);
             }
 
             // The launcher file must already exist, unlike the report paths, which only need their
             // root.
             if (!_fileSystem.File.Exists(path))
             {
-                throw new CommandLineParserException(InternalErrorCode.InvalidPath, "File does not exist");
+                throw new CommandLineParserException(InternalErrorCode.CommandLineParser_InvalidPath, "File does not exist");
             }
 
             if (string.IsNullOrWhiteSpace(filename))
             {
-                throw new CommandLineParserException(InternalErrorCode.InvalidLogPath, "No filename in path");
+                throw new CommandLineParserException(InternalErrorCode.CommandLineParser_NoFileNameInPath, "No filename in path");
             }
         }
     }

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Interfaces.Core;
 using Interfaces.Core.Config;
 using SetupRST.Tools;
 

@@ -65,7 +65,7 @@ namespace Core.CommandLine.Options
             if (parameters.Count() != ParamsNumber)
             {
                 throw new CommandLineParserException(
-                    InternalErrorCode.InsufficientParameters,
+                    InternalErrorCode.CommandLineParser_InsufficientNumberOfParameters,
                     $"Raid switch result has not enough parameters. Expected {ParamsNumber}, actual {parameters.Count()}");
             }
         }

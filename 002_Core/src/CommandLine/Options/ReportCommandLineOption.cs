@@ -67,20 +67,20 @@ namespace Core.CommandLine.Options
             }
             catch (Exception ex)
             {
-                throw new CommandLineParserException(InternalErrorCode.InvalidPath, "Invalid path", ex);
+                throw new CommandLineParserException(InternalErrorCode.CommandLineParser_InvalidPath, "Invalid path", ex);
             }
 
             // Only the drive or root must exist; the log directory itself may be missing.
             if (!_fileSystem.Directory.Exists(root))
             {
-                throw new CommandLineParserException(InternalErrorCode.InvalidPath, "Root path does not exist");
+                throw new CommandLineParserException(InternalErrorCode.CommandLineParser_InvalidPath, "Root path does not exist");
             }
 
             // A value ending in a separator, such as "C:\logs\", has no final name part and is
             // rejected, even though the value names a directory.
             if (string.IsNullOrWhiteSpace(filename))
             {
-                throw new CommandLineParserException(InternalErrorCode.InvalidLogPath, "No filename in path");
+                throw new CommandLineParserException(InternalErrorCode.CommandLineParser_NoFileNameInPath, "No filename in path");
             }
         }
     }

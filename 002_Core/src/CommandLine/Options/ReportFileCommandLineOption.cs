@@ -65,25 +65,25 @@ namespace Core.CommandLine.Options
             }
             catch (Exception ex)
             {
-                throw new CommandLineParserException(InternalErrorCode.InvalidPath, "Invalid path", ex);
+                throw new CommandLineParserException(InternalErrorCode.CommandLineParser_InvalidPath, "Invalid path", ex);
             }
 
             if (!_fileSystem.Directory.Exists(root))
             {
-                throw new CommandLineParserException(InternalErrorCode.InvalidPath, "Root path does not exist");
+                throw new CommandLineParserException(InternalErrorCode.CommandLineParser_InvalidPath, "Root path does not exist");
             }
 
             // The target must be able to be a file; naming an existing folder is rejected.
             if (_fileSystem.Directory.Exists(path))
             {
-                throw new CommandLineParserException(InternalErrorCode.InvalidPath, "The specified path is an existing directory");
+                throw new CommandLineParserException(InternalErrorCode.CommandLineParser_InvalidPath, "The specified path is an existing directory");
             }
 
             // A path ending in a separator has an empty file name and is rejected with
             // InvalidLogPath.
             if (string.IsNullOrWhiteSpace(filename))
             {
-                throw new CommandLineParserException(InternalErrorCode.InvalidLogPath, "No filename in path");
+                throw new CommandLineParserException(InternalErrorCode.CommandLineParser_NoFileNameInPath, "No filename in path");
             }
         }
     }
