@@ -48,6 +48,7 @@ namespace Core.CommandLine.Options
 
             // Stored as given, not as the resolved full path.
             config.LogFilePath = parameters.Single();
+            config.ReportFileSwitch = true;
         }
 
         /// <inheritdoc/>

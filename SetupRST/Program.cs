@@ -1,0 +1,133 @@
+using System;
+using System.Linq;
+using Core;
+using Core.CommandLine;
+using Core.Driver;
+using Core.EmbeddedResources;
+using Core.SystemApi;
+using Interfaces.Core;
+using Interfaces.Core.Config;
+using Interfaces.Core.SystemApi;
+using Interfaces.Logging;
+using Interfaces.SetupProcedures;
+using SetupRST.SetupProcedures;
+using Config = Core.Config.Config;
+
+namespace SetupRST
+{
+    /// <summary>
+    /// Console start of the setup: parses the command line and runs the procedure of the chosen mode.
+    /// The exit code is a <see cref="WindowsError"/> value.
+    /// </summary>
+    public static class Program
+    {
+        public static int Main(string[] args)
+        {
+            var logger = new Logger();
+            var fileSystem = new FileSystem();
+            var config = new Config();
+            var parser = new CommandLineParser(logger, fileSystem);
+            logger.Info("Command line: " + string.Join(" ", args));
+            try
+            {
+                parser.Parse(args, config);
+                config.Validate();
+            }
+            catch (AggregateException e)
+            {
+                foreach (var inner in e.InnerExceptions)
+                {
+                    Report(logger, inner.Message);
+                }
+
+                return (int)WindowsError.INVALID_COMMAND_LINE;
+            }
+
+            if (config.LogDirPath != null || config.LogFilePath != null)
+            {
+                logger.ChangeConfig(CreateLoggerConfig(config, fileSystem));
+            }
+
+            if (config.SetupMode == SetupMode.Help)
+            {
+                foreach (var option in parser.AvailableOptions.Where(o => o.Public))
+                {
+                    var names = string.Join(", ", new[] { option.FullName, option.ShortName }.Where(n => n != null).Select(n => "/" + n));
+                    Console.WriteLine(string.Join(" ", new[] { names }.Concat(option.ParamsNames.Select(p => "<" + p + ">"))));
+                    Console.WriteLine("    " + option.Description.Replace("\n", Environment.NewLine + "    "));
+                }
+
+                return (int)WindowsError.SUCCESS;
+            }
+
+            ISetupResult result;
+            try
+            {
+                result = CreateSetupProcedure(config, logger, fileSystem).RunSetup(new Progress<int>()).GetAwaiter().GetResult();
+            }
+            catch (SetupException e)
+            {
+                logger.Error(e, "Setup could not start.");
+                result = new SetupResult(false, false, new[] { e.InternalErrorCode });
+            }
+
+            foreach (var code in result.Errors)
+            {
+                Report(logger, code.ToString());
+            }
+
+            logger.Info($"Setup finished. Successful: {result.IsSuccessful}, reboot needed: {result.NeedReboot}");
+            if (!result.IsSuccessful)
+            {
+                return (int)WindowsError.INSTALL_FAILURE;
+            }
+
+            return (int)(result.NeedReboot ? WindowsError.SUCCESS_REBOOT_REQUIRED : WindowsError.SUCCESS);
+        }
+
+        /// <summary>
+        /// Creates the procedure of the configured mode with the real classes that it needs.
+        /// </summary>
+        public static ISetupProcedure CreateSetupProcedure(IConfig config, ILogger logger, IFileSystem fileSystem)
+        {
+            var resourceExtractor = new EmbeddedResourceExtractor(logger, typeof(Program).Assembly);
+            var driverRepository = new DriverRepository(logger, resourceExtractor, fileSystem);
+            switch (config.SetupMode)
+            {
+                case SetupMode.ExtractDrivers:
+                    return new ExtractDriversSetupProcedure(logger, driverRepository, dir => new SecureDirectory(fileSystem, dir))
+                    {
+                        DestinationRootDirectory = config.ExtractDriversRootPath,
+                    };
+                default:
+                    throw new SetupException(
+                        InternalErrorCode.DependencyCreation_SetupProcedureNotFound,
+                        $"No setup procedure for mode {config.SetupMode}.");
+            }
+        }
+
+        private static ILoggerConfig CreateLoggerConfig(IConfig config, IFileSystem fileSystem)
+        {
+            var loggerConfig = new LoggerConfig { ReportFileSwitchUsed = config.ReportFileSwitch };
+            if (config.LogFilePath != null)
+            {
+                var logFile = fileSystem.Path.GetFullPath(config.LogFilePath);
+                loggerConfig.LogDirPath = fileSystem.Path.GetDirectoryName(logFile);
+                loggerConfig.LogFileName = fileSystem.Path.GetFileName(logFile);
+                loggerConfig.ArchiveFileName = fileSystem.Path.GetFileNameWithoutExtension(logFile) + ".{#}" + fileSystem.Path.GetExtension(logFile);
+            }
+            else
+            {
+                loggerConfig.LogDirPath = config.LogDirPath;
+            }
+
+            return loggerConfig;
+        }
+
+        private static void Report(ILogger logger, string message)
+        {
+            Console.WriteLine(message);
+            logger.Error(message);
+        }
+    }
+}
