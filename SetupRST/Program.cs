@@ -1,10 +1,18 @@
 using System;
 using System.Linq;
 using Core;
+using Core.Cim;
 using Core.CommandLine;
+using Core.DowngradeGuard;
 using Core.Driver;
+using Core.DriverInjection;
 using Core.EmbeddedResources;
+using Core.Hardware;
+using Core.Inf;
+using Core.Platform;
+using Core.RaidSwitch;
 using Core.SystemApi;
+using Core.Uefi;
 using Interfaces.Core;
 using Interfaces.Core.Config;
 using Interfaces.Core.SystemApi;
@@ -98,6 +106,30 @@ namespace SetupRST
                     return new ExtractDriversSetupProcedure(logger, driverRepository, dir => new SecureDirectory(fileSystem, dir))
                     {
                         DestinationRootDirectory = config.ExtractDriversRootPath,
+                    };
+                case SetupMode.Default:
+                    var cimHelper = new CimHelper(logger);
+                    var hardwareChecker = new HardwareChecker(logger, cimHelper);
+                    var infRepository = new InfRepository(name => new InfDocument(name), new InfParser(fileSystem, s => new InfTargetOsVersion(s)), fileSystem);
+                    var raidSwitch = new RaidSwitch(logger, new UefiManager(), fileSystem);
+                    var platformConfiguration = new PlatformConfiguration(raidSwitch, infRepository, new InfChecker(logger, hardwareChecker), hardwareChecker);
+                    var atomApi = new GlobalAtomApi(logger);
+                    var downgradeGuard = new DowngradeGuardAggregate(
+                        new RegDowngradeGuard(logger, new RegistryApi()),
+                        new MsiDowngradeGuard(logger, () => new SecureDirectory(fileSystem), resourceExtractor, new MsiApi(logger, fileSystem), atomApi));
+                    return new BaseSetupProcedure(
+                        logger,
+                        config,
+                        () => new SecureDirectory(fileSystem),
+                        driverRepository,
+                        infRepository,
+                        platformConfiguration,
+                        downgradeGuard,
+                        new DriverInstaller(logger, new NewdevLibWrapper()),
+                        () => new DriverInjector(logger, fileSystem, cimHelper, dir => new SecureDirectory(fileSystem, dir)),
+                        new RebootPendingApi(logger, atomApi))
+                    {
+                        WillInstallHsa = !config.OnlyDriver,
                     };
                 default:
                     throw new SetupException(
