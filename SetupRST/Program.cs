@@ -14,7 +14,10 @@ using Core.RaidSwitch;
 using Core.SystemApi;
 using Core.Uefi;
 using Interfaces.Core;
+using Interfaces.Core.Cim;
 using Interfaces.Core.Config;
+using Interfaces.Core.Inf;
+using Interfaces.Core.RaidSwitch;
 using Interfaces.Core.SystemApi;
 using Interfaces.Logging;
 using Interfaces.SetupProcedures;
@@ -108,11 +111,9 @@ namespace SetupRST
                         DestinationRootDirectory = config.ExtractDriversRootPath,
                     };
                 case SetupMode.Default:
+                {
                     var cimHelper = new CimHelper(logger);
-                    var hardwareChecker = new HardwareChecker(logger, cimHelper);
                     var infRepository = new InfRepository(name => new InfDocument(name), new InfParser(fileSystem, s => new InfTargetOsVersion(s)), fileSystem);
-                    var raidSwitch = new RaidSwitch(logger, new UefiManager(), fileSystem);
-                    var platformConfiguration = new PlatformConfiguration(raidSwitch, infRepository, new InfChecker(logger, hardwareChecker), hardwareChecker);
                     var atomApi = new GlobalAtomApi(logger);
                     var downgradeGuard = new DowngradeGuardAggregate(
                         new RegDowngradeGuard(logger, new RegistryApi()),
@@ -123,7 +124,7 @@ namespace SetupRST
                         () => new SecureDirectory(fileSystem),
                         driverRepository,
                         infRepository,
-                        platformConfiguration,
+                        CreatePlatformConfiguration(logger, cimHelper, infRepository, new RaidSwitch(logger, new UefiManager(), fileSystem)),
                         downgradeGuard,
                         new DriverInstaller(logger, new NewdevLibWrapper()),
                         () => new DriverInjector(logger, fileSystem, cimHelper, dir => new SecureDirectory(fileSystem, dir)),
@@ -131,11 +132,48 @@ namespace SetupRST
                     {
                         WillInstallHsa = !config.OnlyDriver,
                     };
+                }
+
+                case SetupMode.RaidSwitch:
+                {
+                    var cimHelper = new CimHelper(logger);
+                    var infRepository = new InfRepository(name => new InfDocument(name), new InfParser(fileSystem, s => new InfTargetOsVersion(s)), fileSystem);
+                    var raidSwitch = new RaidSwitch(logger, new UefiManager(), fileSystem);
+                    return new RaidSwitchSetupProcedure(
+                        logger,
+                        config,
+                        () => new SecureDirectory(fileSystem),
+                        driverRepository,
+                        infRepository,
+                        CreatePlatformConfiguration(logger, cimHelper, infRepository, raidSwitch),
+                        raidSwitch,
+                        resourceExtractor,
+                        new SystemRestartApi(cimHelper, logger))
+                    {
+                        NativeLaucherPath = config.NativeLauncherPath ?? typeof(Program).Assembly.Location,
+                    };
+                }
+
+                case SetupMode.RaidSwitchSafeMode:
+                    return new RaidSwitchFinalizeSetupProcedure(logger, new RaidSwitch(logger, new UefiManager(), fileSystem))
+                    {
+                        SafeModeReturnCode = (WindowsError)config.SafeModeInstReturnCode,
+                        SafeModeTmpDirectory = config.SafeModeInstDir,
+                    };
                 default:
                     throw new SetupException(
                         InternalErrorCode.DependencyCreation_SetupProcedureNotFound,
                         $"No setup procedure for mode {config.SetupMode}.");
             }
+        }
+
+        /// <summary>
+        /// Creates the platform checks over the hardware that CIM lists.
+        /// </summary>
+        public static PlatformConfiguration CreatePlatformConfiguration(ILogger logger, ICimHelper cimHelper, IInfRepository infRepository, IRaidSwitch raidSwitch)
+        {
+            var hardwareChecker = new HardwareChecker(logger, cimHelper);
+            return new PlatformConfiguration(raidSwitch, infRepository, new InfChecker(logger, hardwareChecker), hardwareChecker);
         }
 
         private static ILoggerConfig CreateLoggerConfig(IConfig config, IFileSystem fileSystem)
