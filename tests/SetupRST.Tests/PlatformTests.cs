@@ -29,9 +29,8 @@ namespace SetupRST.Tests
                 infRepository.Load(drivers);
             }
 
-            var hardwareChecker = new HardwareChecker(logger, new CimHelper(logger));
-            var platform = new PlatformConfiguration(
-                new Core.RaidSwitch.RaidSwitch(logger, new UefiManager(), fileSystem), infRepository, new InfChecker(logger, hardwareChecker), hardwareChecker);
+            var platform = Program.CreatePlatformConfiguration(
+                logger, new CimHelper(logger), infRepository, new Core.RaidSwitch.RaidSwitch(logger, new UefiManager(), fileSystem));
             platform.DetectPlatformConfiguration();
             return platform;
         }
