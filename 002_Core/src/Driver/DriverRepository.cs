@@ -134,7 +134,7 @@ namespace Core.Driver
             }
             catch (Exception e)
             {
-                // Every failure, including delete and access errors, is reported as FileNotFound.
+                // Every failure, including delete and access errors, is reported as DriverRepository_DriverExtractFailed.
                 throw new SetupException(InternalErrorCode.DriverRepository_DriverExtractFailed, $"Extracting file {zipPath} to {unzippedDriversPath} failed", e);
             }
 

@@ -73,7 +73,7 @@ namespace Core.Inf
         public IInfDocument Parse(string[] text, string filePath, IInfDocument doc)
         {
             // Whitespace-only text counts as empty, so a file of blank lines fails with
-            // InfTextEmpty.
+            // InfParser_TextToParseNullOrEmpty.
             if (text.IsNull() || !text.Any(l => !string.IsNullOrEmpty(l) && !string.IsNullOrWhiteSpace(l)))
             {
                 throw new InfParserException(
@@ -216,7 +216,7 @@ namespace Core.Inf
                 try
                 {
                     // The date must be exactly two-digit month and day, e.g. "7/15/2020" fails
-                    // with DriverDateParseError.
+                    // with InfParser_DriverVersionDateParseFailed.
                     return DateTime.ParseExact(
                         match.Groups[1].Value, DateFormat, CultureInfo.InvariantCulture);
                 }
@@ -246,7 +246,7 @@ namespace Core.Inf
                 try
                 {
                     // Version.Parse needs two to four numeric parts; a fifth part or text throws
-                    // DriverVersionParseError.
+                    // InfParser_DriverVersionParseFailed.
                     return Version.Parse(match.Groups[2].Value);
                 }
                 catch (Exception ex)

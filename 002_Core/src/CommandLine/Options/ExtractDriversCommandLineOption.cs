@@ -58,7 +58,7 @@ namespace Core.CommandLine.Options
             parameters.ThrowOnNull(nameof(parameters));
 
             // Any failure inside, including the root-missing error, is wrapped so that the caller
-            // always sees InvalidPath with the wrapped error as the cause.
+            // always sees CommandLineParser_InvalidPath with the wrapped error as the cause.
             try
             {
                 string arg = parameters.Single();

@@ -81,7 +81,7 @@ namespace Core.CommandLine.Options
             }
 
             // A path ending in a separator has an empty file name and is rejected with
-            // InvalidLogPath.
+            // CommandLineParser_NoFileNameInPath.
             if (string.IsNullOrWhiteSpace(filename))
             {
                 throw new CommandLineParserException(InternalErrorCode.CommandLineParser_NoFileNameInPath, "No filename in path");
