@@ -58,7 +58,7 @@ namespace Core
         {
             Action<int> handler = p =>
             {
-                ProgressChanged.Invoke(this, Map(p, minVal, maxVal));
+                ProgressChanged?.Invoke(this, Map(p, minVal, maxVal));
             };
             return new CumulatedProgress(handler);
         }
@@ -77,8 +77,7 @@ namespace Core
         }
 
         /// <summary>
-        /// After this, ProgressChanged may be null, and a child's handler then throws
-        /// NullReferenceException because it invokes the event without a null check.
+        /// After this, ProgressChanged may be null, and a child's reports are then ignored.
         /// </summary>
         public void Dispose()
         {

@@ -24,8 +24,13 @@ namespace Core
         public bool IsRebootPending
         {
             get => CheckIfAtomExists();
-            // The assigned value is ignored: setting false still creates the atom.
-            set => SetAtom();
+            set
+            {
+                if (value)
+                    SetAtom();
+                else
+                    _globalAtomApi.DeleteAtom(guid);
+            }
         }
 
         private void SetAtom()

@@ -57,6 +57,7 @@ INTEL = ""Intel Corporation""
             Assert.Equal(10, doc.TargetOsVersion.MajorVersion);
             Assert.Equal(0, doc.TargetOsVersion.MinorVersion);
             Assert.Null(doc.TargetOsVersion.BuildNumber);
+            Assert.Equal(doc.DriverVersion, Parse(Inf.Replace("\r", "").Replace("2023,", "2023, ")).DriverVersion);
         }
 
         [Theory]

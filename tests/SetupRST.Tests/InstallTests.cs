@@ -46,6 +46,8 @@ namespace SetupRST.Tests
             File.AppendAllText(machine.Path(@"driverstore\iaAHCIC.inf"), "; an older build\n");
             Assert.Equal(WindowsError.SUCCESS_REBOOT_REQUIRED, ProgramTests.Run("/s", "/acceptEULA").code);
             Assert.True(rebootPending.IsRebootPending);
+            rebootPending.IsRebootPending = false;
+            Assert.False(rebootPending.IsRebootPending);
         }
 
         [Theory]

@@ -57,10 +57,20 @@ namespace SetupRST.Tests
         }
 
         [Fact]
+        public void TwoAhciControllersTakeTheFirst()
+        {
+            var machine = new TestMachine();
+            machine.Write(@"cim\Win32_PnPEntity\sata2.txt", InstallTests.Device(@"PCI\SATA\2", @"PCI\VEN_8086&DEV_A352&CC_0106", @"PCI\VEN_8086&CC_0106"));
+
+            Assert.Equal(VersionChange.Reinstall, DetectPlatform().VersionChange);
+        }
+
+        [Fact]
         public void HardwareCheckerMatchesHardwareAndCompatibleIds()
         {
             var machine = new TestMachine();
-            machine.Write(@"cim\Win32_PnPEntity\raid.txt", InstallTests.Device(@"PCI\RAID\1", @"PCI\VEN_8086&DEV_2822&CC_0104", @"PCI\VEN_8086&CC_0104"));
+            machine.Write(@"cim\Win32_PnPEntity\raid.txt", InstallTests.Device(@"PCI\RAID\1", @"PCI\VEN_8086&DEV_2822&CC_0104", @"PCI\VEN_8086&CC_0104")
+                + @"HardwareID:string[]=PCI\VEN_8086&DEV_2822&CC_010400");
             var logger = new TestLogger();
             var checker = new HardwareChecker(logger, new CimHelper(logger));
 

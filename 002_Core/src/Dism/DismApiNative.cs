@@ -52,7 +52,7 @@ namespace Core.Dism
         /// The message is built before the check but is only used on failure. S_OK returns without
         /// any further native call.
         /// </summary>
-        private static void HandleResult(int result)
+        internal static void HandleResult(int result)
         {
             string message = $"Error while executing DISM function. HResult: 0x{result:X}";
 

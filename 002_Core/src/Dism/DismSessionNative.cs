@@ -21,7 +21,7 @@ namespace Core.Dism
         public DismSessionNative(string imagePath) : base(true)
         {
             IntPtr handle;
-            DismOpenSession(imagePath, null, null, out handle);
+            DismApiNative.HandleResult(DismOpenSession(imagePath, null, null, out handle));
             SetHandle(handle);
         }
 

@@ -92,7 +92,7 @@ namespace Core.DowngradeGuard
                 {
                     if (!System.Version.TryParse(downgradeAllowedVersionString, out downgradeAllowedVersion))
                     {
-                        _logger.Warn("Couldn't parse DowngradeAllowedVersion string {versionString}. Version check will be skipped.");
+                        _logger.Warn("Couldn't parse DowngradeAllowedVersion string {versionString}. Version check will be skipped.", downgradeAllowedVersionString);
                     }
                 }
                 else

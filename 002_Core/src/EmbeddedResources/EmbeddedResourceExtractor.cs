@@ -44,9 +44,9 @@ namespace Core.EmbeddedResources
 
             try
             {
-                // A missing resource gives a null stream, and the copy then fails inside the try
-                // and is wrapped as an extraction error.
-                using (var stream = _extractionAssembly.GetManifestResourceStream(resource.Name))
+                // A missing resource fails before the file is created, inside the try, and is
+                // wrapped as an extraction error.
+                using (var stream = _extractionAssembly.GetManifestResourceStream(resource.Name) ?? throw new FileNotFoundException(resource.Name))
                 using (var fileStream = new FileStream(filePath, FileMode.CreateNew))
                 {
                     stream.CopyTo(fileStream);
@@ -72,7 +72,7 @@ namespace Core.EmbeddedResources
 
             try
             {
-                using (var stream = _extractionAssembly.GetManifestResourceStream(resource.Name))
+                using (var stream = _extractionAssembly.GetManifestResourceStream(resource.Name) ?? throw new FileNotFoundException(resource.Name))
                 using (var fileStream = new FileStream(filePath, FileMode.CreateNew))
                 {
                     // 81920 is the default Stream copy buffer size, given here only because the

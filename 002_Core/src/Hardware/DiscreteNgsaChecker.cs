@@ -171,10 +171,8 @@ namespace Core.Hardware
             // so the presence check returns false.
             if (CM_Get_Device_Interface_List_Size(out deviceListSize, ref GUID_DEVINTERFACE_STORAGEPORT, null, CM_GET_DEVICE_INTERFACE_LIST_PRESENT) == CR_SUCCESS && deviceListSize > 0)
             {
-                //utf16->byte so deviceListSize needs to be multiplied by 2
-                deviceListSize *= 2;
-
-                var deviceList = new byte[deviceListSize];
+                //utf16->byte so the buffer takes deviceListSize * 2 bytes; its length is passed in characters
+                var deviceList = new byte[deviceListSize * 2];
                 if (CM_Get_Device_Interface_List(ref GUID_DEVINTERFACE_STORAGEPORT, null, deviceList, deviceListSize, CM_GET_DEVICE_INTERFACE_LIST_PRESENT) == CR_SUCCESS)
                 {
                     // The list holds paths separated by nulls and ends with an extra null.

@@ -171,7 +171,7 @@ namespace Core.Hardware
         }
 
         /// <summary>
-        /// A device whose several hardware IDs match the pattern is added once per matching ID.
+        /// A device whose several hardware IDs match the pattern is added once.
         /// </summary>
         public IEnumerable<IDevice> GetRaidControllers(IEnumerable<IDevice> devices)
         {
@@ -183,7 +183,10 @@ namespace Core.Hardware
                     foreach (var deviceId in device.HardwareIds)
                     {
                         if (Regex.Match(deviceId, RaidControllerIdPattern).Success)
+                        {
                             raidControllers.Add(device);
+                            break;
+                        }
                     }
                 }
             }

@@ -26,7 +26,7 @@ namespace Core.Inf
         /// </summary>
         private const string DeviceIdPattern = @"\S*\s*=\s*[^,]*,\s*([^\s,]*)";
 
-        private const string DriverVerRegexPattern = @"\s*DriverVer\s*=\s*(\S+),(\S+)";
+        private const string DriverVerRegexPattern = @"\s*DriverVer\s*=\s*([^\s,]+)\s*,\s*(\S+)";
 
         private const string DriverVersionEntryName = "DriverVer";
 
@@ -313,7 +313,7 @@ namespace Core.Inf
                 var match = Regex.Match(line, SectionRegexPattern, RegexOptions.IgnoreCase);
                 if (match.Success)
                 {
-                    if (!string.IsNullOrEmpty(currentSectionKey))
+                    if (!string.IsNullOrEmpty(currentSectionKey) || sectionLines.Any())
                     {
                         // A section name repeated in the file makes Add throw an
                         // ArgumentException.

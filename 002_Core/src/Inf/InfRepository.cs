@@ -13,16 +13,12 @@ namespace Core.Inf
     /// </summary>
     public class InfRepository : IInfRepository
     {
-        /// <summary>
-        /// These fields are static, so every new InfRepository replaces the documents seen by all
-        /// existing instances.
-        /// </summary>
-        private static IInfDocument _vmdInfDocument;
-        private static IInfDocument _ahciInfDocument;
-        private static IInfDocument _raidInfDocument;
-        private static IInfDocument _hsaComponentInfDocument;
-        private static IInfDocument _hsaExtensionInfDocument;
-        private static IInfDocument _pinningComponentInfDocument;
+        private IInfDocument _vmdInfDocument;
+        private IInfDocument _ahciInfDocument;
+        private IInfDocument _raidInfDocument;
+        private IInfDocument _hsaComponentInfDocument;
+        private IInfDocument _hsaExtensionInfDocument;
+        private IInfDocument _pinningComponentInfDocument;
         
         private readonly IFileSystem _fileSystem;
         private readonly IInfParser _parser;
@@ -68,10 +64,9 @@ namespace Core.Inf
 
         private void Load(IInfDocument document, IDriverBundle driverBundle)
         {
-            // A null bundle passes this check and then fails on driverBundle.Path below.
-            if (driverBundle.IsNotNull() && !driverBundle.IsExtracted)
+            if (driverBundle.IsNull() || !driverBundle.IsExtracted)
             {
-                throw new SetupException(InternalErrorCode.Setup_DriverNotExtracted, $"Driver bundle {driverBundle.Name} was not extracted before loading inf {document.Name}");
+                throw new SetupException(InternalErrorCode.Setup_DriverNotExtracted, $"Driver bundle {driverBundle?.Name} was not extracted before loading inf {document.Name}");
             }
             var path = _fileSystem.Path.Combine(driverBundle.Path, document.Name);
             if (!_fileSystem.File.Exists(path))

@@ -145,8 +145,7 @@ namespace Core.Platform
             }
             else if (IsAhciSupported)
             {
-                // SingleOrDefault throws if more than one device matches the AHCI INF.
-                baseDevice = _hardwareChecker.GetMatchedDevices(_infRepository.AhciInfDocument.DeviceIds).SingleOrDefault();
+                baseDevice = _hardwareChecker.GetMatchedDevices(_infRepository.AhciInfDocument.DeviceIds).FirstOrDefault();
                 _baseDriverVersionChange = CompareDeviceAndInfVersions(_infRepository.AhciInfDocument, baseDevice);
             }
             else if (IsRaidSupported)
@@ -204,8 +203,10 @@ namespace Core.Platform
             {
                 _isSataControllerInRAID = false;
             }
-            
-            _isSataControllerInRAID = _hardwareChecker.GetSataControllerMode() == SataControllerMode.Raid;
+            else
+            {
+                _isSataControllerInRAID = _hardwareChecker.GetSataControllerMode() == SataControllerMode.Raid;
+            }
         }
         
         /// <summary>

@@ -99,7 +99,7 @@ namespace Core.RaidSwitch
         {
             _logger.Info(string.Format("Setting boot mode to: {0}", mode));
             var bcdeditPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.System), @"bcdedit.exe");
-            var process = new Process();
+            using var process = new Process();
             process.StartInfo.FileName = bcdeditPath;
             // Safe mode is turned on with "safeboot minimal" and turned off by deleting the
             // safeboot value.
@@ -128,7 +128,7 @@ namespace Core.RaidSwitch
         {
             _logger.Info("Adding safe mode installer to default shell registry.");
             var launcherPath = Path.Combine(safeModeDataPath, "SmoiLauncher.exe");
-            var winlogonKey = Registry.LocalMachine.OpenSubKey(
+            using var winlogonKey = Registry.LocalMachine.OpenSubKey(
                 @"SOFTWARE\Microsoft\Windows NT\CurrentVersion\Winlogon", true);
 
             // A missing Shell value reads as empty, and then the launcher becomes the only shell
@@ -147,7 +147,7 @@ namespace Core.RaidSwitch
         public void CleanUpScheduledSafeModeInstaller()
         {
             _logger.Info("Removing safe mode installer from default shell registry.");
-            var winlogonKey = Registry.LocalMachine.OpenSubKey(
+            using var winlogonKey = Registry.LocalMachine.OpenSubKey(
                 @"SOFTWARE\Microsoft\Windows NT\CurrentVersion\Winlogon", true);
             var shell = winlogonKey.GetValue("Shell", "").ToString();
 
