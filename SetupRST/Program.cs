@@ -150,7 +150,7 @@ namespace SetupRST
                         resourceExtractor,
                         new SystemRestartApi(cimHelper, logger))
                     {
-                        NativeLaucherPath = config.NativeLauncherPath ?? typeof(Program).Assembly.Location,
+                        NativeLauncherPath = config.NativeLauncherPath ?? typeof(Program).Assembly.Location,
                     };
                 }
 

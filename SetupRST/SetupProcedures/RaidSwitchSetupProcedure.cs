@@ -71,7 +71,7 @@ namespace SetupRST.SetupProcedures
         public bool WillInstallPinning { get; set; }
 
         /// <inheritdoc/>
-        public string NativeLaucherPath { get; set; }
+        public string NativeLauncherPath { get; set; }
 
         /// <inheritdoc/>
         public async Task<ISetupResult> RunSetup(IProgress<int> progress)
@@ -126,7 +126,7 @@ namespace SetupRST.SetupProcedures
         {
             try
             {
-                _raidSwitch.SetUpSafeModeInstaller(safeModeDataPath, NativeLaucherPath);
+                _raidSwitch.SetUpSafeModeInstaller(safeModeDataPath, NativeLauncherPath);
                 if (!_raidSwitch.IsWindowsManagerAtFirstBoot && !_raidSwitch.SetWindowsBootManagerAtBoot0())
                 {
                     throw new SetupException(InternalErrorCode.RaidSwitch_SettingWindowsBootManagerFirstFailed, "Windows Boot Manager could not be set first in the boot order.");

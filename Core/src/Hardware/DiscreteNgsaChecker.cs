@@ -221,12 +221,12 @@ namespace Core.Hardware
             };
         }
 
-        private DeviceInfo GetDeviceInfo(SafeFileHandle portHandle, uint ssciId)
+        private DeviceInfo GetDeviceInfo(SafeFileHandle portHandle, uint scsiId)
         {
             // Length covers only the payload after the header. With a 28-byte header and a 36-byte
             // padded struct, this gives 8.
             var dataSize = Marshal.SizeOf(typeof(REMAPPORT_IOCTL_GET_DEVICE_INFO)) - Marshal.SizeOf(typeof(SRB_IO_CONTROL));
-            var inSrbControl = PrepareSrbIoControl(IOCTL_REMAPPORT_GET_DEVICE_INFO, ssciId, (uint)dataSize);
+            var inSrbControl = PrepareSrbIoControl(IOCTL_REMAPPORT_GET_DEVICE_INFO, scsiId, (uint)dataSize);
 
             var inBuf = new REMAPPORT_IOCTL_GET_DEVICE_INFO()
             {
@@ -281,9 +281,9 @@ namespace Core.Hardware
                                 if (((tgtIds >> tgtIdIndex) & 0x01) == 0x01)
                                 {
                                     //calc scsiID from pathId, tgtId & assume that LUN id is 0
-                                    var ssciId = CreateScsiId(0, pathIdIndex, tgtIdIndex, 0);
+                                    var scsiId = CreateScsiId(0, pathIdIndex, tgtIdIndex, 0);
 
-                                    var deviceInfo = GetDeviceInfo(portHandle, ssciId);
+                                    var deviceInfo = GetDeviceInfo(portHandle, scsiId);
 
                                     if (deviceInfo.VendorID == IntelVendorId && deviceInfo.DeviceID == StonyBeachDeviceId)
                                     {

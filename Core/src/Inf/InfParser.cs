@@ -337,18 +337,18 @@ namespace Core.Inf
             return result;
         }
 
-        private string ParseModelsSectionName(string manufaturerSectionLine)
+        private string ParseModelsSectionName(string manufacturerSectionLine)
         {
-            if (string.IsNullOrEmpty(manufaturerSectionLine))
+            if (string.IsNullOrEmpty(manufacturerSectionLine))
             {
                 throw new InfParserException(
                     InternalErrorCode.InfParser_ManufacturerSectionLineNullOrEmpty,
                     "Manufacturer section line is null or empty",
-                    new ArgumentNullException("manufaturerSectionLine"));
+                    new ArgumentNullException("manufacturerSectionLine"));
             }
 
             var match = Regex.Match(
-                manufaturerSectionLine, ModelsSectionNameRegexPattern, RegexOptions.IgnoreCase | RegexOptions.Singleline);
+                manufacturerSectionLine, ModelsSectionNameRegexPattern, RegexOptions.IgnoreCase | RegexOptions.Singleline);
             var result = string.Empty;
             if (match.Success)
             {

@@ -10,6 +10,6 @@ namespace Interfaces.SetupProcedures
         /// <summary>
         /// Holds the launcher path that the switch steps run.
         /// </summary>
-        string NativeLaucherPath { get; set; }
+        string NativeLauncherPath { get; set; }
     }
 }
