@@ -75,17 +75,17 @@ namespace Core.Cim
             });
         }
 
-        public IEnumerable<CimInstance> EnumerablePnPSignedDrivers()
+        public IEnumerable<CimInstance> EnumeratePnPSignedDrivers()
         {
             return this.EnumerateCimInstances("Win32_PnPSignedDriver");
         }
 
-        public Task<IEnumerable<CimInstance>> EnumerablePnPSignedDriversAsync()
+        public Task<IEnumerable<CimInstance>> EnumeratePnPSignedDriversAsync()
         {
             return Task.Run(
                 () =>
             {
-                return this.EnumerablePnPSignedDrivers();
+                return this.EnumeratePnPSignedDrivers();
             });
         }
 

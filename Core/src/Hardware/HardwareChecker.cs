@@ -52,7 +52,7 @@ namespace Core.Hardware
             _logger.Info($"Found {entities?.Count() ?? 0} entities");
 
             _logger.Info($"Enumerating Win32_PnPSignedDrivers:");
-            var drivers = await _cimHelper.EnumerablePnPSignedDriversAsync();
+            var drivers = await _cimHelper.EnumeratePnPSignedDriversAsync();
             _logger.Info($"Found {drivers?.Count() ?? 0} drivers");
 
             // Mapping is done on the thread pool because it searches the driver list once per
@@ -74,7 +74,7 @@ namespace Core.Hardware
             _logger.Info($"Found {entities?.Count() ?? 0} entities");
 
             _logger.Info($"Enumerating Win32_PnPSignedDrivers:");
-            var drivers = _cimHelper.EnumerablePnPSignedDrivers();
+            var drivers = _cimHelper.EnumeratePnPSignedDrivers();
             _logger.Info($"Found {drivers?.Count() ?? 0} drivers");
 
             _devices = MapCimInstancesToDevices(entities, drivers);

@@ -22,12 +22,12 @@ namespace Interfaces.Core.Cim
         /// <summary>
         /// Enumerates all available CimInstances of class Win32_PnPSignedDriver
         /// </summary>
-        IEnumerable<CimInstance> EnumerablePnPSignedDrivers();
+        IEnumerable<CimInstance> EnumeratePnPSignedDrivers();
 
         /// <summary>
         /// Enumerates all available CimInstances of class Win32_PnPSignedDriver asynchronously
         /// </summary>
-        Task<IEnumerable<CimInstance>> EnumerablePnPSignedDriversAsync();
+        Task<IEnumerable<CimInstance>> EnumeratePnPSignedDriversAsync();
 
         /// <summary>
         /// Enumerates all recovery partitions asynchronously
