@@ -4,12 +4,12 @@ namespace Interfaces
     /// Covariant in the result and contravariant in the arguments, so a factory of a derived type
     /// can stand in.
     /// </summary>
-    public interface IFactory<out Tobj, in Yargs>
+    public interface IFactory<out TObj, in TArgs>
     {
         /// <summary>
-        /// Creates instance of <see cref="Tobj"/>
+        /// Creates instance of <see cref="TObj"/>
         /// </summary>
-        /// <param name="args">Arguments to use during <see cref="Tobj"/> instance creation</param>
-        Tobj Create(Yargs args);
+        /// <param name="args">Arguments to use during <see cref="TObj"/> instance creation</param>
+        TObj Create(TArgs args);
     }
 }
