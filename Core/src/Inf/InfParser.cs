@@ -354,7 +354,7 @@ namespace Core.Inf
             {
                 // Takes the first comma-separated token after "=", e.g. "%Mfg% = Models, NTamd64"
                 // yields "Models".
-                result = string.Format("{0}", match.Groups[1]);
+                result = match.Groups[1].Value;
             }
 
             return result;

@@ -55,7 +55,7 @@ namespace Core.Uefi
                 var bytes = new byte[1];
                 bitArray.CopyTo(bytes, 0);
                 return bytes[0];
+            }
         }
-    }
     }
 }

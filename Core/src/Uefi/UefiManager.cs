@@ -101,7 +101,7 @@ namespace Core.Uefi
         /// </summary>
         public bool CheckIfUefiBasedSystem()
         {
-            var prop = NativeMethods.GetFirmwareEnvironmentVariable(EfiNotExistingVariableName, EfiNotExistingVariableGuid, IntPtr.Zero, 0);
+            NativeMethods.GetFirmwareEnvironmentVariable(EfiNotExistingVariableName, EfiNotExistingVariableGuid, IntPtr.Zero, 0);
             if (Marshal.GetLastWin32Error() == ErrorInvalidFunction)
             {
                 return false;
@@ -224,7 +224,7 @@ namespace Core.Uefi
                 var hr = Marshal.GetHRForLastWin32Error();
                 Exception e = Marshal.GetExceptionForHR(hr);
                 throw new UefiManagerException(InternalErrorCode.UefiManager_SetPrivilegeFailed, "LookupPrivilegeValue failed", e);
-        }
+            }
 
             var currentProcess = System.Diagnostics.Process.GetCurrentProcess();
             if (currentProcess.Handle == IntPtr.Zero)
